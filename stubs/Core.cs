@@ -1,6 +1,5 @@
 // Stands in for the Ramco VirtualWorks runtime: the screen, context and session interfaces
 // of Ramco.VW.RT.Web.Core, with the members the screen handlers implement or call.
-using System;
 using System.Xml;
 using Ramco.VW.RT.Web.Controls;
 
