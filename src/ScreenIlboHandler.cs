@@ -1897,7 +1897,7 @@ namespace ScreenLinkHandlers
                IMessage IMsg = ISManager.GetMessageObject();
                IMsg.AddMessage(sErrNumber, sErrMessage, sMethod, string.Empty, "5");
            }
-           catch (Exception ex)
+           catch (Exception)
            {
            }
        }
